@@ -20,7 +20,7 @@ namespace EmbeddedStore
 		internal event EventHandler OnClose;
 
 		#region Controls
-		private PictureBox picLoader;
+		internal PictureBox picLoader;
 		internal Label lblMessage;
 		internal Button btnRetry;
 		internal Button btnClose;

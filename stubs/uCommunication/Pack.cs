@@ -41,7 +41,7 @@ namespace uCommunication
 		{
 			byte[] aCipher = Convert.FromBase64String(body);
 			using (ICryptoTransform oTransform = CreateDes(key).CreateDecryptor())
-				return (Envelope)moSerializer.Deserialize(new MemoryStream(oTransform.TransformFinalBlock(aCipher, 0, aCipher.Length)));
+				return (Envelope)moSerializer.Deserialize(new StringReader(Encoding.UTF8.GetString(oTransform.TransformFinalBlock(aCipher, 0, aCipher.Length))));
 		}
 
 		private static DES CreateDes(string key)
