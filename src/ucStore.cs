@@ -147,7 +147,9 @@ namespace EmbeddedStore
 		{
 			this.SuspendLayout();
 			// Each view swap clears Controls and builds a new view, so only one view is ever
-			// hosted; the cleared views are not disposed here.
+			// hosted; the view it replaces is disposed.
+			if (this.Controls.Count > 0)
+				this.Controls[0].Dispose();
 			this.Controls.Clear();
 			view_Welcome = new ucWelcome();
 			view_Welcome.Dock = DockStyle.Fill;
@@ -173,6 +175,7 @@ namespace EmbeddedStore
 		private void view_Welcome_OnContinue(object sender, EventArgs e)
 		{
 			this.SuspendLayout();
+			this.Controls[0].Dispose();
 			this.Controls.Clear();
 			view_Details = new ucDetails();
 			view_Details.Dock = DockStyle.Fill;
@@ -339,8 +342,7 @@ namespace EmbeddedStore
 				// ... and decrypt message and fetch response out of the Envelope
 				oResponseEnvelope = uCommunication.Pack.DecryptMessage(sStringFromServer, moEnvelope.Signature.MachineGuid.ToString().Substring(0, 8));
 				// The response is cast with "as", so a reply of any other type leaves moResponse
-				// null with mbServerException false; RunWorkerCompleted then reads
-				// moResponse.State without a null check.
+				// null with mbServerException false; RunWorkerCompleted shows it as a server error.
 				moResponse = oResponseEnvelope.Response as uCommunication.Response_LinkAccount;
 			}
 			catch (Exception ex)
@@ -382,9 +384,9 @@ namespace EmbeddedStore
 			}
 
 			// Reached only when no exception was caught; any state other than Succeeded, including
-			// NotKnown, is shown as a server-side error rather than a send failure, so the user is
-			// offered a retry only for transport failures.
-			if (moResponse.State == uCommunication.LinkAccountState.Succeeded)
+			// NotKnown or a reply of another type, is shown as a server-side error rather than a
+			// send failure, so the user is offered a retry only for transport failures.
+			if (moResponse != null && moResponse.State == uCommunication.LinkAccountState.Succeeded)
 			{
 				// All the Good Here.
 				view_OrderComplete.Set_SentWithSuccess();
@@ -490,6 +492,7 @@ namespace EmbeddedStore
 			if (moCompleteDetails != null && moCompleteDetails.UserEnterDetails != null)
 				view_ManualActivation.Init(moCompleteDetails.UserEnterDetails.Email);
 			this.SuspendLayout();
+			this.Controls[0].Dispose();
 			this.Controls.Clear();
 			this.Controls.Add(view_ManualActivation);
 			this.ResumeLayout();

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using StoreServer;
@@ -120,6 +122,24 @@ namespace EmbeddedStore.Tests
 			ucOrderComplete oOrder = Assert.IsType<ucOrderComplete>(store.Controls[0]);
 			PumpUntil(() => !oOrder.picLoader.Visible);
 			return oOrder;
+		}
+
+		/// <summary>
+		/// Takes the stopped server's URL and answers the next message with an e-mail check reply.
+		/// </summary>
+		private static void AnswerWithAnEmailReply(ucStore store)
+		{
+			HttpListener oListener = new HttpListener();
+			oListener.Prefixes.Add(Connector.ServiceUrl);
+			oListener.Start();
+			oListener.BeginGetContext(delegate(IAsyncResult result)
+			{
+				HttpListenerContext oContext = oListener.EndGetContext(result);
+				new StreamReader(oContext.Request.InputStream).ReadToEnd();
+				byte[] aReply = Encoding.ASCII.GetBytes(Pack.PackMessage(new Envelope { Signature = store.Signature, Response = new Response_EmailIsAvailable() }).Body);
+				oContext.Response.Close(aReply, true);
+				oListener.Close();
+			}, null);
 		}
 
 		/// <summary>
@@ -259,6 +279,19 @@ namespace EmbeddedStore.Tests
 				ucOrderComplete oOrder = Send(store, oDetails);
 				Assert.Equal("The server could not complete your registration. Please contact the Support Department.", oOrder.lblMessage.Text);
 				Assert.False(oOrder.btnRetry.Visible || oOrder.btnClose.Visible);
+			});
+		}
+
+		[Fact]
+		public void ReplyOfAnotherTypeToTheSendShowsAServerError()
+		{
+			RunStore(delegate(ucStore store)
+			{
+				ucDetails oDetails = OpenDetails(store, "ann@example.com");
+				oDetails.OnValidateEmail += delegate { moServer.Stop(); AnswerWithAnEmailReply(store); return ucStore.EmailValidationResult.EmailIsValid; };
+				ucOrderComplete oOrder = Send(store, oDetails);
+				Assert.Empty(moErrors);
+				Assert.Equal("The server could not complete your registration. Please contact the Support Department.", oOrder.lblMessage.Text);
 			});
 		}
 
