@@ -298,11 +298,11 @@ namespace EmbeddedStore
 		private void moSendAccountWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			// prepare the request (server knows this as an Envelope)
-			uCommunication.Envelope moEnvelope = new uCommunication.Envelope();
-			moEnvelope.Signature = Signature;
+			uCommunication.Envelope oEnvelope = new uCommunication.Envelope();
+			oEnvelope.Signature = Signature;
 			if (BasicConstant.PromoAction_FreeActivation)
 			{
-				moEnvelope.Request = new uCommunication.Request_CreateAndLinkAccount_Free()
+				oEnvelope.Request = new uCommunication.Request_CreateAndLinkAccount_Free()
 				{
 					email = moCompleteDetails.UserEnterDetails.Email,
 					password = moCompleteDetails.UserEnterDetails.Password,
@@ -311,7 +311,7 @@ namespace EmbeddedStore
 			}
 			else
 			{
-				moEnvelope.Request = new uCommunication.Request_CreateAndLinkAccount()
+				oEnvelope.Request = new uCommunication.Request_CreateAndLinkAccount()
 				{
 					email = moCompleteDetails.UserEnterDetails.Email,
 					license = moCompleteDetails.UserLicenseDetails.License,
@@ -320,7 +320,7 @@ namespace EmbeddedStore
 			}
 
 			// pack and encrypt request
-			uCommunication.uMessage oWireMessage = uCommunication.Pack.PackMessage(moEnvelope);
+			uCommunication.uMessage oWireMessage = uCommunication.Pack.PackMessage(oEnvelope);
 
 			// Server responds with a Response (hidden in the response >envelope< as a Response object)
 			uCommunication.Envelope oResponseEnvelope = null;
@@ -340,7 +340,7 @@ namespace EmbeddedStore
 				string sStringFromServer = oConnector.Service.IncomingMessage(oWireMessage.Body, oWireMessage.Key);
 
 				// ... and decrypt message and fetch response out of the Envelope
-				oResponseEnvelope = uCommunication.Pack.DecryptMessage(sStringFromServer, moEnvelope.Signature.MachineGuid.ToString().Substring(0, 8));
+				oResponseEnvelope = uCommunication.Pack.DecryptMessage(sStringFromServer, oEnvelope.Signature.MachineGuid.ToString().Substring(0, 8));
 				// The response is cast with "as", so a reply of any other type leaves moResponse
 				// null with mbServerException false; RunWorkerCompleted shows it as a server error.
 				moResponse = oResponseEnvelope.Response as uCommunication.Response_LinkAccount;
@@ -509,8 +509,8 @@ namespace EmbeddedStore
 		}
 
 		/// <summary>
-		/// Unlike the free-account path this call is synchronous and keeps its response in a local
-		/// that hides the moResponse field, so the background worker's state is never touched.
+		/// Unlike the free-account path this call is synchronous and keeps its response in a local,
+		/// so the background worker's moResponse field is never touched.
 		/// </summary>
 		private uCommunication.LinkAccountState view_ManualActivation_OnValidateAccount(CustomerDetails details, string licensekey)
 		{
@@ -533,7 +533,7 @@ namespace EmbeddedStore
 			uCommunication.Connector oConnector = new uCommunication.Connector();
 
 			// ... and send message
-			uCommunication.Response_LinkAccount moResponse = null;
+			uCommunication.Response_LinkAccount oResponse = null;
 			try
 			{
 				// Store encrypted answer from Server
@@ -541,20 +541,20 @@ namespace EmbeddedStore
 
 				// ... and decrypt message and fetch response out of the Envelope
 				oResponseEnvelope = uCommunication.Pack.DecryptMessage(sStringFromServer, oEnvelope.Signature.MachineGuid.ToString().Substring(0, 8));
-				moResponse = oResponseEnvelope.Response as uCommunication.Response_LinkAccount;
+				oResponse = oResponseEnvelope.Response as uCommunication.Response_LinkAccount;
 			}
 			catch (Exception ex)
 			{
 				if (Store.Instance.OnStoreCatchException != null)
 					Store.Instance.OnStoreCatchException(ex.ToString());
 
-				moResponse = null;
+				oResponse = null;
 			}
 
 			this.Cursor = Cursors.Default;
 			// NotKnown stands for every case without a usable reply: a transport failure, a
 			// decrypt failure or a reply of another type.
-			return moResponse != null ? moResponse.State : uCommunication.LinkAccountState.NotKnown;
+			return oResponse != null ? oResponse.State : uCommunication.LinkAccountState.NotKnown;
 		}
 
 		#endregion
